@@ -195,7 +195,7 @@ namespace RimWorld
             Pawn trader = PawnGenerator.GeneratePawn(new PawnGenerationRequest(PawnKindDefOf.Trader, Find.World.factions.First(f => !f.isPlayer), PawnGenerationContext.NonPlayer));
             trader.traderKind = kind;
             GenSpawn.Spawn(trader, CellFinder.RandomEdgeCell(parms.target), parms.target);
-            Find.LetterStack.ReceiveLetter("Caravan: " + kind.label, trader.Name + " brings " + kind.label, LetterDefOf.PositiveEvent, new LookTargets(trader));
+            Find.LetterStack.ReceiveLetter("Caravan: " + kind.defName, trader.Name + " brings " + kind.defName, LetterDefOf.PositiveEvent, new LookTargets(trader));
             return true;
         }
     }
