@@ -8,7 +8,7 @@ using Verse;
 
 public static class Play
 {
-    public static readonly string Root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Play).Assembly.Location), "../../../.."));
+    private static readonly string Root = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Play).Assembly.Location), "../../../.."));
 
     static Play()
     {
@@ -16,17 +16,16 @@ public static class Play
         PlayDataLoader.LoadAllPlayData(Path.Combine(Root, "stubs/Data"), Path.Combine(Root, "Defs"));
     }
 
-    public static Map NewGame()
+    public static void NewGame()
     {
         Current.Game = new Game(40);
         Messages.shown.Clear();
         Widgets.typing.Clear();
         Widgets.click = null;
-        return Find.CurrentMap;
     }
 
-    public static T Spawn<T>(string defName, int x, int z, string stuff = null) where T : Thing =>
-        (T)GenSpawn.Spawn(ThingMaker.MakeThing(ThingDef.Named(defName), stuff == null ? null : ThingDef.Named(stuff)), new IntVec3(x, 0, z), Find.CurrentMap);
+    public static T Spawn<T>(string defName, int x, int z) where T : Thing =>
+        (T)GenSpawn.Spawn(ThingMaker.MakeThing(ThingDef.Named(defName)), new IntVec3(x, 0, z), Find.CurrentMap);
 
     public static Pawn Colonist(int x, int z) =>
         (Pawn)GenSpawn.Spawn(PawnGenerator.GeneratePawn(new PawnGenerationRequest(PawnKindDefOf.Colonist, Faction.OfPlayer, PawnGenerationContext.PlayerStarter)), new IntVec3(x, 0, z), Find.CurrentMap);
