@@ -94,8 +94,9 @@ namespace ClassLibrary1
                 inputs[i] = new string(inputs[i].Where(char.IsDigit).ToArray());
                 if (inputs[i] != "")
                 {
-                    // The parsed value is capped at 20, the top skill level.
-                    int currentValue = int.Parse(inputs[i]);
+                    // The parsed value is capped at 20, the top skill level; digits too many for an
+                    // int count as over it.
+                    int currentValue = int.TryParse(inputs[i], out int parsed) ? parsed : int.MaxValue;
                     if (currentValue < 0) inputs[i] = "0";
                     else if (currentValue > 20) inputs[i] = "20";
                 }
@@ -191,9 +192,8 @@ namespace ClassLibrary1
                     playerWealth += silverThings[i].stackCount;
                 }
 
-                // The silver total must be strictly greater than the cost, so holding exactly the
-                // cost is refused with a message.
-                if (playerWealth > pay)
+                // The silver total must cover the cost; less is refused with a message.
+                if (playerWealth >= pay)
                 {
                     cur_traits = 0;
                     // Turns each set flag back into a Trait of that degree, walking degrees in the

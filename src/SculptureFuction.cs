@@ -182,11 +182,10 @@ namespace ClassLibrary1
                     if (pawn.Inspiration == null)
                     {
                         float beauty = thing.GetStatValue(StatDefOf.Beauty, true);
-                        System.Random random = new System.Random();
-                        // Next(1, 100) yields 1 to 99, and beauty adds a hundredth of itself.
+                        // Range(1, 100) yields 1 to 99, and beauty adds a hundredth of itself.
                         // Example: beauty 200 adds 2, so rolls 78 to 99 reach 80, 22 chances in 99
                         // instead of 20.
-                        float chance = (random.Next(1, 100) + beauty * 0.01f);
+                        float chance = (Verse.Rand.Range(1, 100) + beauty * 0.01f);
                         if (chance >= 80)
                         {
                             List<InspirationDef> allInspirations = DefDatabase<InspirationDef>.AllDefsListForReading;
@@ -277,8 +276,8 @@ namespace ClassLibrary1
                             }
                         }
                     }
-                    // Every spawned pawn in the same room, colonist or not, gets a new hediff on
-                    // each call, with severity at least 0.1.
+                    // Every spawned pawn in the same room, colonist or not, gets the hediff once,
+                    // and each call sets its severity, at least 0.1.
                     IReadOnlyList<Pawn> pawns = thing.Map.mapPawns.AllPawnsSpawned;
                     foreach (Pawn pawn in pawns)
                     {
@@ -286,8 +285,11 @@ namespace ClassLibrary1
                         Hediff hediff = pawn.health.hediffSet.GetFirstHediffOfDef(hediffDef);
                         if (pawn.GetRoom() == room)
                         {
-                            hediff = HediffMaker.MakeHediff(hediffDef, pawn);
-                            pawn.health.AddHediff(hediff);
+                            if (hediff == null)
+                            {
+                                hediff = HediffMaker.MakeHediff(hediffDef, pawn);
+                                pawn.health.AddHediff(hediff);
+                            }
                             hediff.Severity = Mathf.Max(buff, 0.1f);
                         }
                     }
@@ -346,8 +348,11 @@ namespace ClassLibrary1
                         {
                             if (pawn.IsColonist)
                             {
-                                hediff = HediffMaker.MakeHediff(hediffDef, pawn);
-                                pawn.health.AddHediff(hediff);
+                                if (hediff == null)
+                                {
+                                    hediff = HediffMaker.MakeHediff(hediffDef, pawn);
+                                    pawn.health.AddHediff(hediff);
+                                }
                                 hediff.Severity = buff;
                             }
                         }

@@ -21,8 +21,9 @@ namespace ClassLibrary1
             {
                 Hediff hediff = this.parent;
                 Room room = base.Pawn.GetRoom();
-                // A room that counts as outdoors for work ends the boost at once.
-                if (room.OutdoorsForWork && hediff != null) { Pawn.health.RemoveHediff(hediff); return; }
+                // No room, as for a pawn off the map, or a room that counts as outdoors for work
+                // ends the boost at once.
+                if ((room == null || room.OutdoorsForWork) && hediff != null) { Pawn.health.RemoveHediff(hediff); return; }
                 IEnumerable<Building> buildings = room.ContainedThings<Building>();
                 foreach (Building building in buildings)
                 {

@@ -2,9 +2,9 @@
  * Adds a paid broadcast entry to the comms console, along with the dialogs behind it. A postfix on
  * GetCommTargets appends a new call_TraderKindBase_Luxury to every target list. Choosing it first
  * sends the pawn to the console; the next TryOpenComms on that entry counts map silver and opens
- * either Dialog_communications or Dialog_Cannot. Dialog_communications schedules a forced trader
- * caravan arrival after a random tick delay through HugsLib, takes 500 silver off the map and
- * stores the day in Dialog_time, which blocks further orders for three days. It also opens the
+ * either Dialog_communications or Dialog_Cannot. Dialog_communications queues a forced trader
+ * caravan arrival after a random tick delay with the game's incidents, takes 500 silver off the map
+ * and stores the day in Dialog_time, which blocks further orders for three days. It also opens the
  * recruiting window.
  */
 using RimWorld;
@@ -175,31 +175,24 @@ namespace ClassLibrary1
             {
                 if (Widgets.ButtonText(new Rect(0, numa, 200, 30), "花500白银召唤奢饰品商队"))
                 {
-                    // The incident is built only when the callback fires, so map and trader kind
-                    // are read at that time; GetNamedSilentFail gives null for an unknown def name
-                    // instead of logging an error.
-                    Action action = () =>
+                    // The incident is built now, on the console's map, and queued with the game,
+                    // which saves it; GetNamedSilentFail gives null for an unknown def name instead
+                    // of logging an error.
+                    IncidentParms parms = new IncidentParms
                     {
-                        IncidentParms parms = new IncidentParms
-                        {
-                            target = _console.Map,
-                            forced = true,
-                            traderKind = DefDatabase<TraderKindDef>.GetNamedSilentFail("Caravan_Outlander_Exotic"),
-                            points = 1000f
-                        };
-                        IncidentDefOf.TraderCaravanArrival.Worker.TryExecute(parms);
+                        target = _console.Map,
+                        forced = true,
+                        traderKind = DefDatabase<TraderKindDef>.GetNamedSilentFail("Caravan_Outlander_Exotic"),
+                        points = 1000f
                     };
                     Random rd = new Random();
                     // Delay in ticks, drawn from 0 up to 17,999 (180000/10); the other three
                     // buttons draw from 0 up to 179,999.
                     int i = rd.Next(0, 180000/10);
-                    Messages.Message("奢饰品商队将在" + (i / 60000).ToString() + "天内到达", MessageTypeDefOf.NegativeEvent);
-                    // The scheduler calls action once, i ticks from now; payment and the cooldown
+                    Messages.Message("奢饰品商队将在" + ((i + 59999) / 60000).ToString() + "天内到达", MessageTypeDefOf.NegativeEvent);
+                    // The incident queue fires it once, i ticks from now; payment and the cooldown
                     // stamp below happen immediately, not on arrival.
-                    HugsLibController.Instance.TickDelayScheduler.ScheduleCallback(
-                action,
-                i
-                );
+                    Find.Storyteller.incidentQueue.Add(IncidentDefOf.TraderCaravanArrival, Find.TickManager.TicksGame + i, parms);
                     List<Thing> things = _console.Map.listerThings.ThingsOfDef(ThingDefOf.Silver);
                     int numer = 500;
                     // Takes 500 silver from the end of the list backwards: a larger stack is
@@ -237,25 +230,18 @@ namespace ClassLibrary1
                 // 1000 and the full 0–179,999 tick delay.
                 if (Widgets.ButtonText(new Rect(0, numc, 200, 30), "花500白银召唤武器商队"))
                 {
-                    Action action = () =>
+                    IncidentParms parms = new IncidentParms
                     {
-                        IncidentParms parms = new IncidentParms
-                        {
-                            target = _console.Map,
-                            forced = true,
-                            traderKind = DefDatabase<TraderKindDef>.GetNamedSilentFail("Orbital_CombatSupplier"),
-                            points = 1000f
-                        };
-                        IncidentDefOf.TraderCaravanArrival.Worker.TryExecute(parms);
+                        target = _console.Map,
+                        forced = true,
+                        traderKind = DefDatabase<TraderKindDef>.GetNamedSilentFail("Orbital_CombatSupplier"),
+                        points = 1000f
                     };
                     Random rd = new Random();
                     int i = rd.Next(0, 180000);
-                    // Integer division reports whole days, e.g. a 150000-tick delay prints 2.
-                    Messages.Message("武器商队将在" + (i / 60000).ToString() + "天内到达", MessageTypeDefOf.NegativeEvent);
-                    HugsLibController.Instance.TickDelayScheduler.ScheduleCallback(
-                action,
-                i
-                );
+                    // Whole days rounded up, e.g. a 150000-tick delay prints 3.
+                    Messages.Message("武器商队将在" + ((i + 59999) / 60000).ToString() + "天内到达", MessageTypeDefOf.NegativeEvent);
+                    Find.Storyteller.incidentQueue.Add(IncidentDefOf.TraderCaravanArrival, Find.TickManager.TicksGame + i, parms);
                     List<Thing> things = _console.Map.listerThings.ThingsOfDef(ThingDefOf.Silver);
                     int numer = 500;
                     for (int i1 = things.Count - 1; i1 >= 0; i1--)
@@ -284,24 +270,17 @@ namespace ClassLibrary1
                 // Bulk goods caravan; same flow, but with points 10000.
                 if (Widgets.ButtonText(new Rect(0, numd, 200, 30), "花500白银召唤批发商队"))
                 {
-                    Action action = () =>
+                    IncidentParms parms = new IncidentParms
                     {
-                        IncidentParms parms = new IncidentParms
-                        {
-                            target = _console.Map,
-                            forced = true,
-                            traderKind = DefDatabase<TraderKindDef>.GetNamedSilentFail("Caravan_Outlander_BulkGoods"),
-                            points = 10000f
-                        };
-                        IncidentDefOf.TraderCaravanArrival.Worker.TryExecute(parms);
+                        target = _console.Map,
+                        forced = true,
+                        traderKind = DefDatabase<TraderKindDef>.GetNamedSilentFail("Caravan_Outlander_BulkGoods"),
+                        points = 10000f
                     };
                     Random rd = new Random();
                     int i = rd.Next(0, 180000);
-                    Messages.Message("批发商队将在" + (i / 60000).ToString() + "天内到达", MessageTypeDefOf.NegativeEvent);
-                    HugsLibController.Instance.TickDelayScheduler.ScheduleCallback(
-                action,
-                i
-                );
+                    Messages.Message("批发商队将在" + ((i + 59999) / 60000).ToString() + "天内到达", MessageTypeDefOf.NegativeEvent);
+                    Find.Storyteller.incidentQueue.Add(IncidentDefOf.TraderCaravanArrival, Find.TickManager.TicksGame + i, parms);
                     List<Thing> things = _console.Map.listerThings.ThingsOfDef(ThingDefOf.Silver);
                     int numer = 500;
                     for(int i1 = things.Count - 1; i1 >= 0; i1--)
@@ -330,24 +309,17 @@ namespace ClassLibrary1
                 // Slaver caravan; same flow, with points 10000.
                 if (Widgets.ButtonText(new Rect(0, numb, 200, 30), "花500白银召唤奴隶商队"))
                 {
-                    Action action = () =>
+                    IncidentParms parms = new IncidentParms
                     {
-                        IncidentParms parms = new IncidentParms
-                        {
-                            target = _console.Map,
-                            forced = true,
-                            traderKind = DefDatabase<TraderKindDef>.GetNamedSilentFail("Caravan_Neolithic_Slaver"),
-                            points = 10000f
-                        };
-                        IncidentDefOf.TraderCaravanArrival.Worker.TryExecute(parms);
+                        target = _console.Map,
+                        forced = true,
+                        traderKind = DefDatabase<TraderKindDef>.GetNamedSilentFail("Caravan_Neolithic_Slaver"),
+                        points = 10000f
                     };
                     Random rd = new Random();
                     int i = rd.Next(0, 180000);
-                    Messages.Message("奴隶商队将在" + (i / 60000).ToString() + "天内到达", MessageTypeDefOf.NegativeEvent);
-                    HugsLibController.Instance.TickDelayScheduler.ScheduleCallback(
-                action,
-                i
-                );
+                    Messages.Message("奴隶商队将在" + ((i + 59999) / 60000).ToString() + "天内到达", MessageTypeDefOf.NegativeEvent);
+                    Find.Storyteller.incidentQueue.Add(IncidentDefOf.TraderCaravanArrival, Find.TickManager.TicksGame + i, parms);
                     List<Thing> things = _console.Map.listerThings.ThingsOfDef(ThingDefOf.Silver);
                     int numer = 500;
                     for(int i1 = things.Count - 1; i1 >= 0; i1--)
@@ -376,8 +348,8 @@ namespace ClassLibrary1
             }
             else
             {
-                // Days left, e.g. lastuse_time 10 on day 11 shows 2.
-                int remaining =3-GenDate.DaysPassed+ Dialog_time.lastuse_time;
+                // Days left until day lastuse_time + 4, e.g. lastuse_time 10 on day 11 shows 3.
+                int remaining =4-GenDate.DaysPassed+ Dialog_time.lastuse_time;
                 Widgets.Label(new Rect(0,numd,200,30), "召唤商队功能还有" + remaining.ToString() + "天冷却时间");
             }
             // Outside the cooldown branch, so recruiting stays available during cooldown; it

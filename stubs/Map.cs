@@ -171,6 +171,7 @@ namespace Verse
         public readonly TickManager tickManager = new TickManager();
         public readonly WindowStack windowStack = new WindowStack();
         public readonly LetterStack letterStack = new LetterStack();
+        public readonly Storyteller storyteller = new Storyteller();
 
         public Game(int mapSize)
         {
@@ -192,19 +193,21 @@ namespace Verse
         public static TickManager TickManager => Current.Game.tickManager;
         public static WindowStack WindowStack => Current.Game.windowStack;
         public static LetterStack LetterStack => Current.Game.letterStack;
+        public static Storyteller Storyteller => Current.Game.storyteller;
     }
 
     public class TickManager
     {
         public int TicksGame { get; internal set; }
 
-        /// <summary>Ticks every spawned thing on every map, then HugsLib.</summary>
+        /// <summary>Ticks every spawned thing on every map, then the incident queue and HugsLib.</summary>
         public void DoSingleTick()
         {
             TicksGame++;
             foreach (Map map in Find.Maps)
                 foreach (Thing thing in map.listerThings.AllThings.ToList())
                     if (thing.Spawned) thing.Tick();
+            Find.Storyteller.incidentQueue.IncidentQueueTick();
             HugsLibController.Instance.Tick(TicksGame);
         }
     }
@@ -212,13 +215,14 @@ namespace Verse
     public static class GameDataSaveLoader
     {
         /// <summary>
-        /// Saves the tick, the world's components and every thing on the maps but pawns, which
-        /// the stand-in does not save.
+        /// Saves the tick, the world's components, the incident queue and every thing on the maps
+        /// but pawns, which the stand-in does not save.
         /// </summary>
         public static void SaveGame(string path)
         {
             Scribe.mode = LoadSaveMode.Saving;
-            var root = new XElement("savegame", new XAttribute("ticks", Find.TickManager.TicksGame), Save(Find.World, new XElement("world")));
+            var root = new XElement("savegame", new XAttribute("ticks", Find.TickManager.TicksGame), Save(Find.World, new XElement("world")),
+                Save(Find.Storyteller.incidentQueue, new XElement("incidentQueue")));
             foreach (Map map in Find.Maps)
                 root.Add(new XElement("map", new XAttribute("size", map.Size.x),
                     map.listerThings.AllThings.Where(t => !(t is Pawn)).Select(t => Save(t, new XElement("thing", new XAttribute("def", t.def.defName))))));
@@ -242,7 +246,7 @@ namespace Verse
             var maps = root.Elements("map").ToList();
             Current.Game = new Game((int)maps[0].Attribute("size"));
             Find.TickManager.TicksGame = (int)root.Attribute("ticks");
-            var loaded = new List<(IExposable obj, XElement node)> { (Find.World, root.Element("world")) };
+            var loaded = new List<(IExposable obj, XElement node)> { (Find.World, root.Element("world")), (Find.Storyteller.incidentQueue, root.Element("incidentQueue")) };
             var things = new List<Thing>();
             foreach (XElement node in maps[0].Elements("thing"))
             {

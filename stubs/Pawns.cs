@@ -97,7 +97,13 @@ namespace Verse
     {
         public HediffSet hediffSet = new HediffSet();
 
-        public void AddHediff(Hediff hediff) => hediffSet.hediffs.Add(hediff);
+        /// <summary>A hediff of a def the pawn already has merges into it, adding its severity.</summary>
+        public void AddHediff(Hediff hediff)
+        {
+            Hediff same = hediffSet.GetFirstHediffOfDef(hediff.def);
+            if (same != null) same.Severity += hediff.Severity;
+            else hediffSet.hediffs.Add(hediff);
+        }
 
         public void RemoveHediff(Hediff hediff) => hediffSet.hediffs.Remove(hediff);
     }
@@ -112,6 +118,7 @@ namespace Verse
     public class HediffDef : Def
     {
         public Type hediffClass = typeof(HediffWithComps);
+        public float initialSeverity = 0.5f;
         public List<HediffCompProperties> comps = new List<HediffCompProperties>();
     }
 
@@ -158,6 +165,7 @@ namespace Verse
             var hediff = (Hediff)Activator.CreateInstance(def.hediffClass);
             hediff.def = def;
             hediff.pawn = pawn;
+            hediff.Severity = def.initialSeverity;
             if (hediff is HediffWithComps withComps)
                 foreach (HediffCompProperties props in def.comps)
                 {

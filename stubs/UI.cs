@@ -1,9 +1,10 @@
 // Stand-in for the game's interface and events: windows drawn one frame at a time, widgets driven
-// by set input instead of a mouse, messages, letters, the comms console and incidents, and the
-// DefOf classes filled from the loaded defs.
+// by set input instead of a mouse, messages, letters, the comms console, incidents and the queue of
+// those still to come, and the DefOf classes filled from the loaded defs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 using RimWorld;
 using UnityEngine;
 using Verse.AI;
@@ -197,6 +198,58 @@ namespace RimWorld
             GenSpawn.Spawn(trader, CellFinder.RandomEdgeCell(parms.target), parms.target);
             Find.LetterStack.ReceiveLetter("Caravan: " + kind.defName, trader.Name + " brings " + kind.defName, LetterDefOf.PositiveEvent, new LookTargets(trader));
             return true;
+        }
+    }
+
+    public class Storyteller
+    {
+        public readonly IncidentQueue incidentQueue = new IncidentQueue();
+    }
+
+    /// <summary>Incidents waiting for their tick; saved with the game, so they come after a load too.</summary>
+    public class IncidentQueue : IExposable
+    {
+        private List<QueuedIncident> queued = new List<QueuedIncident>();
+
+        public void Add(IncidentDef def, int fireTick, IncidentParms parms = null) =>
+            queued.Add(new QueuedIncident { def = def.defName, fireTick = fireTick, parms = parms ?? new IncidentParms() });
+
+        internal void IncidentQueueTick()
+        {
+            foreach (QueuedIncident incident in queued.Where(q => q.fireTick <= Find.TickManager.TicksGame).ToList())
+            {
+                queued.Remove(incident);
+                DefDatabase<IncidentDef>.GetNamed(incident.def).Worker.TryExecute(incident.parms);
+            }
+        }
+
+        public void ExposeData()
+        {
+            if (Scribe.mode == LoadSaveMode.Saving) Scribe.curNode.Add(queued.Select(q => new XElement("li")));
+            if (Scribe.mode == LoadSaveMode.LoadingVars) queued = Scribe.curNode.Elements("li").Select(e => new QueuedIncident { parms = new IncidentParms() }).ToList();
+            foreach (var (incident, node) in queued.Zip(Scribe.curNode.Elements("li"), (q, e) => (q, e))) Scribe.Expose(incident, node);
+        }
+
+        private class QueuedIncident : IExposable
+        {
+            public string def;
+            public int fireTick;
+            public IncidentParms parms;
+
+            public void ExposeData()
+            {
+                int map = Find.Maps.IndexOf(parms.target);
+                string traderKind = parms.traderKind?.defName;
+                Scribe_Values.Look(ref def, "def");
+                Scribe_Values.Look(ref fireTick, "fireTick");
+                Scribe_Values.Look(ref map, "map");
+                Scribe_Values.Look(ref parms.forced, "forced");
+                Scribe_Values.Look(ref traderKind, "traderKind");
+                Scribe_Values.Look(ref parms.points, "points");
+                if (Scribe.mode != LoadSaveMode.LoadingVars) return;
+                parms.target = map < 0 ? null : Find.Maps[map];
+                parms.traderKind = DefDatabase<TraderKindDef>.GetNamedSilentFail(traderKind);
+            }
         }
     }
 

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using ClassLibrary1;
 using RimWorld;
@@ -26,12 +27,15 @@ public class CommsTests
         Play.Click("花500白银召唤奢饰品商队");
         Assert.Equal(100, Play.SilverOnMap());
         Assert.Empty(Find.WindowStack.Windows);
+        string path = Path.GetTempFileName();
+        GameDataSaveLoader.SaveGame(path);
+        GameDataSaveLoader.LoadGame(path);
         Play.Ticks(18000);
         Assert.Contains(Find.LetterStack.letters, l => l.label == "Caravan: Caravan_Outlander_Exotic");
 
         Find.WindowStack.Add(dialog);
         Find.WindowStack.WindowStackOnGUI();
-        Assert.Contains("召唤商队功能还有3天冷却时间", Widgets.drawn);
+        Assert.Contains("召唤商队功能还有4天冷却时间", Widgets.drawn);
         Assert.DoesNotContain("花500白银召唤奢饰品商队", Widgets.drawn);
     }
 

@@ -64,11 +64,31 @@ public class SculptureEffectTests
         ClosedRoom();
         Pawn colonist = Play.Colonist(14, 14);
         ThingWithComps sculpture = Sculpture("SculptureSmall_Unique", effect);
-        Play.Ticks(2500);
+        Play.Ticks(5000);
         Assert.Equal(1f, colonist.health.hediffSet.hediffs.Single(h => h.def.defName == hediff).Severity, 3);
 
         sculpture.Destroy();
         Play.Ticks(60);
+        Assert.Empty(colonist.health.hediffSet.hediffs);
+    }
+
+    [Theory]
+    [InlineData(3)]
+    [InlineData(4)]
+    public void RoomEffectEndsWhenThePawnLeavesTheMap(int effect)
+    {
+        Play.NewGame();
+        ClosedRoom();
+        Pawn colonist = Play.Colonist(14, 14);
+        Sculpture("SculptureSmall_Unique", effect);
+        Play.Ticks(2500);
+        colonist.DeSpawn();
+        // The game goes on ticking a pawn that travels with a caravan.
+        for (int i = 0; i < 60; i++)
+        {
+            Play.Ticks(1);
+            colonist.Tick();
+        }
         Assert.Empty(colonist.health.hediffSet.hediffs);
     }
 
