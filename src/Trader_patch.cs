@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Verse.Sound;
 using Verse.AI;
-using HugsLib;
 using Rect = UnityEngine.Rect;
 
 namespace ClassLibrary1

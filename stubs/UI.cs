@@ -211,8 +211,8 @@ namespace RimWorld
     {
         private List<QueuedIncident> queued = new List<QueuedIncident>();
 
-        public void Add(IncidentDef def, int fireTick, IncidentParms parms = null) =>
-            queued.Add(new QueuedIncident { def = def.defName, fireTick = fireTick, parms = parms ?? new IncidentParms() });
+        public void Add(IncidentDef def, int fireTick, IncidentParms parms) =>
+            queued.Add(new QueuedIncident { def = def.defName, fireTick = fireTick, parms = parms });
 
         internal void IncidentQueueTick()
         {
@@ -226,7 +226,7 @@ namespace RimWorld
         public void ExposeData()
         {
             if (Scribe.mode == LoadSaveMode.Saving) Scribe.curNode.Add(queued.Select(q => new XElement("li")));
-            if (Scribe.mode == LoadSaveMode.LoadingVars) queued = Scribe.curNode.Elements("li").Select(e => new QueuedIncident { parms = new IncidentParms() }).ToList();
+            if (Scribe.mode == LoadSaveMode.LoadingVars) queued = Scribe.curNode.Elements("li").Select(e => new QueuedIncident()).ToList();
             foreach (var (incident, node) in queued.Zip(Scribe.curNode.Elements("li"), (q, e) => (q, e))) Scribe.Expose(incident, node);
         }
 
@@ -234,7 +234,7 @@ namespace RimWorld
         {
             public string def;
             public int fireTick;
-            public IncidentParms parms;
+            public IncidentParms parms = new IncidentParms();
 
             public void ExposeData()
             {
