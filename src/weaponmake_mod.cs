@@ -1,8 +1,9 @@
 /*
  * Intercepts the last step of crafting so that a masterwork or legendary product can be swapped
  * for its "_Unique" counterpart. A Harmony transpiler on GenRecipe.PostProcessProduct removes the
- * vanilla craft notification and sends the method's final return through swif.swif1, passing the
- * first and third arguments. swif1 either returns the product untouched or builds a replacement.
+ * vanilla craft notification and sends the method's final return through
+ * UniqueConversion.ConvertProduct, passing the first and third arguments. ConvertProduct either
+ * returns the product untouched or builds a replacement.
  * It copies stack count, hit points, quality and art data onto the replacement, destroys the
  * original and sends the notification itself, so the notice names the item that is returned. The
  * mod class applies every Harmony patch in the assembly when the game constructs it.
@@ -21,7 +22,7 @@ using Verse;
 namespace ClassLibrary1
 {
 
-    public static class swif
+    public static class UniqueConversion
     {
         /// <summary>
         /// Private CompArt field handles looked up once; the ?. calls below skip the write when a
@@ -33,42 +34,42 @@ namespace ClassLibrary1
         /// <summary>
         /// Returns either the same product or a replacement for it; callers must use the returned
         /// Thing, because on conversion the original is destroyed first. Quality is checked before
-        /// any name test, so anything below Masterwork (enum value 5) leaves early.
+        /// any name test, so anything below Masterwork leaves early.
         /// </summary>
-        public static Thing swif1(Thing product, Pawn worker)
+        public static Thing ConvertProduct(Thing product, Pawn worker)
         {
             // 处理打包的雕塑
             if (product is MinifiedThing)
             {
                 // For a minified product the quality lives on the wrapped inner thing, so the
                 // check looks there rather than at the wrapper.
-                CompQuality Theselp = product.GetInnerIfMinified().TryGetComp<CompQuality>();
-                if (Theselp == null) return product;
-                if ((int)Theselp.Quality < 5) return product;
-                Thing thiss = product.GetInnerIfMinified();
+                CompQuality innerQuality = product.GetInnerIfMinified().TryGetComp<CompQuality>();
+                if (innerQuality == null) return product;
+                if (innerQuality.Quality < QualityCategory.Masterwork) return product;
+                Thing inner = product.GetInnerIfMinified();
                 // Substring match: any def whose name contains Sculpture is converted, and
                 // ThingDef.Named must find defName + "_Unique", e.g. SculptureSmall looks up
                 // SculptureSmall_Unique. A minified thing that fails this test falls through to
                 // the weapon checks below.
-                if (thiss.def.defName.Contains("Sculpture"))
+                if (inner.def.defName.Contains("Sculpture"))
                 {      
-                    ThingDef thingDef = ThingDef.Named(thiss.def.defName + "_Unique");
-                    QualityCategory quality = Theselp.Quality;
+                    ThingDef thingDef = ThingDef.Named(inner.def.defName + "_Unique");
+                    QualityCategory quality = innerQuality.Quality;
                     // Uses the inner thing's stuff so the sculpture keeps its material; stack
                     // count and hit points are taken from the minified wrapper.
-                    Thing hueg = ThingMaker.MakeThing(thingDef, thiss.Stuff);
-                    hueg.stackCount = product.stackCount;
-                    hueg.HitPoints = product.HitPoints;
-                    hueg.TryGetComp<CompQuality>().SetQuality(quality, ArtGenerationContext.Colony);
+                    Thing uniqueThing = ThingMaker.MakeThing(thingDef, inner.Stuff);
+                    uniqueThing.stackCount = product.stackCount;
+                    uniqueThing.HitPoints = product.HitPoints;
+                    uniqueThing.TryGetComp<CompQuality>().SetQuality(quality, ArtGenerationContext.Colony);
                     // Only the author name is carried over for sculptures; title and tale are not
                     // copied here.
-                    AuthorField?.SetValue(hueg.TryGetComp<CompArt>(), thiss.TryGetComp<CompArt>().AuthorName);
+                    AuthorField?.SetValue(uniqueThing.TryGetComp<CompArt>(), inner.TryGetComp<CompArt>().AuthorName);
                     // The replacement is minified again so the caller receives the same kind of
                     // packed item it produced.
-                    MinifiedThing ss = hueg.MakeMinified();
+                    MinifiedThing minified = uniqueThing.MakeMinified();
                     product.Destroy();
-                    QualityUtility.SendCraftNotification(hueg, worker);
-                    return ss;
+                    QualityUtility.SendCraftNotification(uniqueThing, worker);
+                    return minified;
                 }
             }
           
@@ -92,17 +93,17 @@ namespace ClassLibrary1
 
             // Weapons are matched by exact defName against the list above; no stuff is passed to
             // MakeThing, so the unique defs are built without a material.
-            CompQuality Thesel = product.TryGetComp<CompQuality>();
-            if (Thesel == null) return product;
-            if ((int)Thesel.Quality < 5) return product;
-            foreach (string idx in convertibleDefNames)
+            CompQuality productQuality = product.TryGetComp<CompQuality>();
+            if (productQuality == null) return product;
+            if (productQuality.Quality < QualityCategory.Masterwork) return product;
+            foreach (string defName in convertibleDefNames)
             {
-                if (product.def.defName == idx)
+                if (product.def.defName == defName)
                 {
                     // 目标特化物品的 Def 名称
-                    string specializedDefName = idx + "_Unique";
+                    string specializedDefName = defName + "_Unique";
                     ThingDef thingDef = ThingDef.Named(specializedDefName);
-                    QualityCategory quality = Thesel.Quality;
+                    QualityCategory quality = productQuality.Quality;
                     // 创建新物品
                     Thing specializedThing = ThingMaker.MakeThing(thingDef);
                     CompQuality compQuality = specializedThing.TryGetComp<CompQuality>();
@@ -182,27 +183,27 @@ namespace ClassLibrary1
                     if (i > 0)
                     {
                         // 保存 ret 指令的标签（可能有跳转到 return 的分支）
-                        var originalLabels = codes[i - 1];
+                        var lastLoad = codes[i - 1];
                         // The rewrite needs the returned value to come from a single ldloc.s or
                         // ldarg.0 right before ret; any other shape logs a warning and keeps the
                         // vanilla return.
-                        if (originalLabels.opcode == OpCodes.Ldloc_S || originalLabels.opcode == OpCodes.Ldarg_0)
+                        if (lastLoad.opcode == OpCodes.Ldloc_S || lastLoad.opcode == OpCodes.Ldarg_0)
                         {
                             // Labels from both removed instructions move to the new first
                             // instruction, so branches that jumped to the old load or ret still
                             // reach the return path.
-                            List<Label> labels = new List<Label>(originalLabels.labels);
+                            List<Label> labels = new List<Label>(lastLoad.labels);
                             labels.AddRange(codes[i].labels);
                             codes.RemoveAt(i);
                             codes.RemoveAt(i - 1);
-                            // New tail: load argument 0 and argument 2, call swif1 and return its
+                            // New tail: load argument 0 and argument 2, call ConvertProduct and return its
                             // result. Whatever the original loaded before ret is no longer what
                             // gets returned.
                             var insertion = new[]
                             {
                         new CodeInstruction(OpCodes.Ldarg_0) { labels = labels },
                         new CodeInstruction(OpCodes.Ldarg_2),
-                        new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(swif), nameof(swif.swif1))),
+                        new CodeInstruction(OpCodes.Call, AccessTools.Method(typeof(UniqueConversion), nameof(UniqueConversion.ConvertProduct))),
                         new CodeInstruction(OpCodes.Ret)
                     };
                             codes.InsertRange(i - 1, insertion);
