@@ -87,7 +87,7 @@ namespace ClassLibrary1
                     inspire_action = Swift_working;
                     break;
                 case 5:
-                    inspire_action = compplant;
+                    inspire_action = power_output;
                     break;
             }
         }
@@ -231,12 +231,12 @@ namespace ClassLibrary1
         public void slumber(Thing thing)
         {
             string defname = thing.def.defName;
-            float radius = 0;
-            // Here the values are room-space limits rather than radii; Grand's 9999 in effect
+            float spaceLimit = 0;
+            // Room-space limits rather than radii; Grand's 9999 in effect
             // lifts the limit.
-            if (defname.Contains("Small")) radius = 29;
-            if (defname.Contains("Large")) radius = 70;
-            if (defname.Contains("Grand")) radius = 9999;
+            if (defname.Contains("Small")) spaceLimit = 29;
+            if (defname.Contains("Large")) spaceLimit = 70;
+            if (defname.Contains("Grand")) spaceLimit = 9999;
             float buff = 0;
             
             Room room = this.parent.GetRoom();
@@ -245,7 +245,7 @@ namespace ClassLibrary1
                 float area = room.GetStat(RoomStatDefOf.Space, true);
                 // The room must be strictly smaller than the limit; a Small sculpture works only
                 // in rooms with space under 29.
-                if (area < radius)
+                if (area < spaceLimit)
                 {
                     // Sums a hundredth of the beauty of every unique sculpture in the room rolled
                     // for rest, each against its own size limit. Example: beauties 80 and 150 give
@@ -299,16 +299,16 @@ namespace ClassLibrary1
         public void Swift_working(Thing thing)
         {
             string defname = thing.def.defName;
-            float radius = 0;
-            if (defname.Contains("Small")) radius = 29;
-            if (defname.Contains("Large")) radius = 70;
-            if (defname.Contains("Grand")) radius = 9999;
+            float spaceLimit = 0;
+            if (defname.Contains("Small")) spaceLimit = 29;
+            if (defname.Contains("Large")) spaceLimit = 70;
+            if (defname.Contains("Grand")) spaceLimit = 9999;
             float buff = 0;
             Room room = this.parent.GetRoom();
             if (room != null )
             {
                 float area = room.GetStat(RoomStatDefOf.Space, true);
-                if (area < radius)
+                if (area < spaceLimit)
                 {
                     IEnumerable<Building> buildings = room.ContainedThings<Building>();
                     foreach (Building building in buildings)
@@ -383,7 +383,7 @@ namespace ClassLibrary1
                     i.Growth = Mathf.Clamp(i.Growth + i.GrowthRate * thing.GetStatValue(StatDefOf.Beauty) * 0.001f, 0f, 1f);
                 }
         }
-        public void compplant(Thing thing)
+        public void power_output(Thing thing)
         {
             // Needs a CompPowerTrader on the sculpture; its output is overwritten with current
             // beauty on each call.
