@@ -29,9 +29,9 @@ namespace ClassLibrary1
         [HarmonyPostfix]
         public static void postfix(Building_CommsConsole __instance, Pawn myPawn, ref IEnumerable<ICommunicable> __result)
         {
-            List<ICommunicable> __result2=__result.ToList();
-            __result2.Add(new call_TraderKindBase_Luxury(__instance,myPawn));
-            __result = __result2;
+            List<ICommunicable> targets=__result.ToList();
+            targets.Add(new call_TraderKindBase_Luxury(__instance,myPawn));
+            __result = targets;
         }
     }
     public class call_TraderKindBase_Luxury : ICommunicable
@@ -163,16 +163,16 @@ namespace ClassLibrary1
             // Y offsets: slaver caravan at 50, bulk at 100, weapons at 150, luxury at 200. The
             // cooldown label reuses 100, and the recruit button sits at 150 in the column at x
             // 300.
-            float numb = 50;
-            float numd = 100;
-            float numc = 150;
-            float numa = 200;
+            float slaverY = 50;
+            float bulkY = 100;
+            float weaponsY = 150;
+            float luxuryY = 200;
 
             // Cooldown test on whole days: with lastuse_time 10 the buttons stay hidden through
             // day 13 and come back on day 14.
             if (GenDate.DaysPassed - Dialog_time.lastuse_time > 3)
             {
-                if (Widgets.ButtonText(new Rect(0, numa, 200, 30), "花500白银召唤奢饰品商队"))
+                if (Widgets.ButtonText(new Rect(0, luxuryY, 200, 30), "花500白银召唤奢饰品商队"))
                 {
                     // The incident is built now, on the console's map, and queued with the game,
                     // which saves it; GetNamedSilentFail gives null for an unknown def name instead
@@ -204,18 +204,18 @@ namespace ClassLibrary1
                         if (numer > 0)
                         {
                             
-                            Thing toolRecord = things[i1];
-                            if (toolRecord.stackCount > numer)
+                            Thing silver = things[i1];
+                            if (silver.stackCount > numer)
                             {
 
-                                toolRecord.stackCount -= numer;
+                                silver.stackCount -= numer;
                                 numer = 0;
                             }
                             else
                             {
 
-                                numer -= toolRecord.stackCount;
-                                toolRecord.Destroy(DestroyMode.Vanish);
+                                numer -= silver.stackCount;
+                                silver.Destroy(DestroyMode.Vanish);
                             }
                         }
                     }
@@ -227,7 +227,7 @@ namespace ClassLibrary1
                 }
                 // Same flow as the luxury button, with the combat supplier trader kind, points
                 // 1000 and the full 0–179,999 tick delay.
-                if (Widgets.ButtonText(new Rect(0, numc, 200, 30), "花500白银召唤武器商队"))
+                if (Widgets.ButtonText(new Rect(0, weaponsY, 200, 30), "花500白银召唤武器商队"))
                 {
                     IncidentParms parms = new IncidentParms
                     {
@@ -247,18 +247,18 @@ namespace ClassLibrary1
                     {
                         if (numer > 0)
                         {
-                             Thing toolRecord = things[i1];
-                            if (toolRecord.stackCount > numer)
+                             Thing silver = things[i1];
+                            if (silver.stackCount > numer)
                             {
 
-                                toolRecord.stackCount -= numer;
+                                silver.stackCount -= numer;
                                 numer = 0;
                             }
                             else
                             {
 
-                                numer -= toolRecord.stackCount;
-                                toolRecord.Destroy(DestroyMode.Vanish);
+                                numer -= silver.stackCount;
+                                silver.Destroy(DestroyMode.Vanish);
                             }
                         }
                     }
@@ -267,7 +267,7 @@ namespace ClassLibrary1
                     Close();
                 }
                 // Bulk goods caravan; same flow, but with points 10000.
-                if (Widgets.ButtonText(new Rect(0, numd, 200, 30), "花500白银召唤批发商队"))
+                if (Widgets.ButtonText(new Rect(0, bulkY, 200, 30), "花500白银召唤批发商队"))
                 {
                     IncidentParms parms = new IncidentParms
                     {
@@ -286,18 +286,18 @@ namespace ClassLibrary1
                     {
                         if (numer > 0)
                         {
-                             Thing toolRecord = things[i1];
-                            if (toolRecord.stackCount > numer)
+                             Thing silver = things[i1];
+                            if (silver.stackCount > numer)
                             {
 
-                                toolRecord.stackCount -= numer;
+                                silver.stackCount -= numer;
                                 numer = 0;
                             }
                             else
                             {
 
-                                numer -= toolRecord.stackCount;
-                                toolRecord.Destroy(DestroyMode.Vanish);
+                                numer -= silver.stackCount;
+                                silver.Destroy(DestroyMode.Vanish);
                             }
                         }
                     }
@@ -306,7 +306,7 @@ namespace ClassLibrary1
                     Close();
                 }
                 // Slaver caravan; same flow, with points 10000.
-                if (Widgets.ButtonText(new Rect(0, numb, 200, 30), "花500白银召唤奴隶商队"))
+                if (Widgets.ButtonText(new Rect(0, slaverY, 200, 30), "花500白银召唤奴隶商队"))
                 {
                     IncidentParms parms = new IncidentParms
                     {
@@ -325,18 +325,18 @@ namespace ClassLibrary1
                     {
                         if (numer > 0)
                         {
-                             Thing toolRecord = things[i1];
-                            if (toolRecord.stackCount > numer)
+                             Thing silver = things[i1];
+                            if (silver.stackCount > numer)
                             {
 
-                                toolRecord.stackCount -= numer;
+                                silver.stackCount -= numer;
                                 numer = 0;
                             }
                             else
                             {
 
-                                numer -= toolRecord.stackCount;
-                                toolRecord.Destroy(DestroyMode.Vanish);
+                                numer -= silver.stackCount;
+                                silver.Destroy(DestroyMode.Vanish);
                             }
                         }
                     }
@@ -349,11 +349,11 @@ namespace ClassLibrary1
             {
                 // Days left until day lastuse_time + 4, e.g. lastuse_time 10 on day 11 shows 3.
                 int remaining =4-GenDate.DaysPassed+ Dialog_time.lastuse_time;
-                Widgets.Label(new Rect(0,numd,200,30), "召唤商队功能还有" + remaining.ToString() + "天冷却时间");
+                Widgets.Label(new Rect(0,bulkY,200,30), "召唤商队功能还有" + remaining.ToString() + "天冷却时间");
             }
             // Outside the cooldown branch, so recruiting stays available during cooldown; it
             // replaces this window with Recruitalltrails.
-            if (Widgets.ButtonText(new Rect(300, numc, 200, 50), "人才招聘"))
+            if (Widgets.ButtonText(new Rect(300, weaponsY, 200, 50), "人才招聘"))
             {
                 Find.WindowStack.Add(new Recruitalltrails());
                 preventCameraMotion = true;
