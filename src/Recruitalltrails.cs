@@ -263,8 +263,8 @@ namespace ClassLibrary1
                     Pawn newColonist = PawnGenerator.GeneratePawn(request);
                     // Copies the list first because RemoveTrait changes the list being walked;
                     // afterwards only the chosen traits are added.
-                    List<Trait> helloworld = new List<Trait>(newColonist.story.traits.allTraits);//对原有特性进行删除
-                    foreach(Trait i in helloworld)
+                    List<Trait> oldTraits = new List<Trait>(newColonist.story.traits.allTraits);//对原有特性进行删除
+                    foreach(Trait i in oldTraits)
                     {
                         newColonist.story.traits.RemoveTrait(i);//移除
                     }
@@ -280,15 +280,15 @@ namespace ClassLibrary1
                             newColonist.skills.GetSkill(allSkills[i]).Level = int.Parse(inputs[i]);
                         }
                     }
-                    IntVec3 Spawntop = new IntVec3();
+                    IntVec3 spawnCell = new IntVec3();
                     // Tries up to 100 random edge cells for a walkable one; if none is found, the
                     // last cell tried is used.
                     for(int k = 0;k < 100; k++)
                     {
-                        Spawntop = CellFinder.RandomEdgeCell(map);
-                        if (Spawntop.Walkable(map)) break;
+                        spawnCell = CellFinder.RandomEdgeCell(map);
+                        if (spawnCell.Walkable(map)) break;
                     }
-                    GenSpawn.Spawn(newColonist, Spawntop, map);
+                    GenSpawn.Spawn(newColonist, spawnCell, map);
                     Find.LetterStack.ReceiveLetter(newColonist.Name?.ToString() + "前来应聘", newColonist.Name?.ToString() + "收到了您的招聘信息前来应聘,他的价值为" + newColonist.MarketValue.ToString(), LetterDefOf.PositiveEvent, new LookTargets(newColonist));
                 };
                 HugsLibController.Instance.TickDelayScheduler.ScheduleCallback(newcolonist, time, null, false);
